@@ -1,0 +1,15 @@
+namespace HarmonicOscillator.Core.Simulation
+{
+    public enum SimulationMethod
+    {
+        // The closed-form solution.
+        Exact = 0,
+        /// <summary>
+        /// Values are fixed because they may be stored or compared numerically.
+        /// </summary>
+        ExplicitEuler = 1,
+        SymplecticEuler = 2,
+        VelocityVerlet = 3,
+        RungeKutta4 = 4
+    }
+}
