@@ -211,7 +211,7 @@ namespace HarmonicOscillator.Unity.UI
                     return "Ready";
                 case SimulationSummaryStatus.Running:
                     return "Running";
-                case SimulationSummaryStatus.Stopped:
+                case SimulationSummaryStatus.StoppedEarly:
                     return "Stopped";
                 case SimulationSummaryStatus.Completed:
                     return "Completed";

@@ -78,7 +78,7 @@ namespace HarmonicOscillator.Unity.UI
             // read from Theme.
             Theme = SimulationUiTheme.Dark;
             CostMetric = SimulationBenchmarkCostMetric.MedianKernelMilliseconds;
-            ErrorMetric = SimulationBenchmarkErrorMetric.RmsePositionMeters;
+            ErrorMetric = SimulationBenchmarkErrorMetric.RootMeanSquarePositionError;
             // The plot itself ignores pointer events. Only its own visuals are drawn here, and
             // clicks pass through to elements underneath.
             pickingMode = PickingMode.Ignore;
@@ -103,9 +103,9 @@ namespace HarmonicOscillator.Unity.UI
             foreach (SimulationMethod method in
                      SimulationMethodPresentation.MethodsInDisplayOrder)
             {
-                // Auto is never given a legend entry or a curve, so it is also excluded in
+                // Exact is never given a legend entry or a curve, so it is also excluded in
                 // ApplyDisplaySettings, RebuildPlotPoints and DrawMethodCurves.
-                if (method == SimulationMethod.Auto)
+                if (method == SimulationMethod.Exact)
                 {
                     continue;
                 }
@@ -222,7 +222,7 @@ namespace HarmonicOscillator.Unity.UI
             foreach (SimulationMethod method in
                      settings.AnalysisMethodsInDisplayOrder)
             {
-                if (method != SimulationMethod.Auto)
+                if (method != SimulationMethod.Exact)
                 {
                     visibleMethods.Add(method);
                 }
@@ -288,7 +288,7 @@ namespace HarmonicOscillator.Unity.UI
 
             foreach (SimulationBenchmarkPoint sourcePoint in study.Points)
             {
-                if (sourcePoint.Method == SimulationMethod.Auto ||
+                if (sourcePoint.Method == SimulationMethod.Exact ||
                     !visibleMethods.Contains(sourcePoint.Method))
                 {
                     continue;
@@ -505,17 +505,17 @@ namespace HarmonicOscillator.Unity.UI
 
             switch (ErrorMetric)
             {
-                case SimulationBenchmarkErrorMetric.RmsePositionMeters:
+                case SimulationBenchmarkErrorMetric.RootMeanSquarePositionError:
                     verticalAxisLabel.text =
                         "RMSE position (m)";
                     break;
 
-                case SimulationBenchmarkErrorMetric.MaximumPositionErrorMeters:
+                case SimulationBenchmarkErrorMetric.MaxPositionError:
                     verticalAxisLabel.text =
                         "Max position error (m)";
                     break;
 
-                case SimulationBenchmarkErrorMetric.MaximumAbsoluteEnergyErrorPercent:
+                case SimulationBenchmarkErrorMetric.MaxAbsoluteEnergyErrorPercent:
                     verticalAxisLabel.text =
                         "Max |energy error| (%)";
                     break;
@@ -606,7 +606,7 @@ namespace HarmonicOscillator.Unity.UI
             foreach (SimulationMethod method in
                      SimulationMethodPresentation.MethodsInDisplayOrder)
             {
-                if (method == SimulationMethod.Auto ||
+                if (method == SimulationMethod.Exact ||
                     !visibleMethods.Contains(method))
                 {
                     continue;

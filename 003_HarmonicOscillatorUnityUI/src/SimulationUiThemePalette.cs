@@ -21,19 +21,19 @@ namespace HarmonicOscillator.Unity.UI
                 return SimulationMethodPresentation.GetAccentColor(method);
             }
 
-            // Auto has a colour here even though the trade-off plot never draws it.
+            // Exact has a colour here even though the trade-off plot never draws it.
             switch (method)
             {
-                case SimulationMethod.Auto:
+                case SimulationMethod.Exact:
                     return new Color32(0, 91, 150, 255);
 
                 case SimulationMethod.ExplicitEuler:
                     return new Color32(190, 30, 45, 255);
 
-                case SimulationMethod.SemiImplicitEuler:
+                case SimulationMethod.SymplecticEuler:
                     return new Color32(0, 122, 62, 255);
 
-                case SimulationMethod.Rk4:
+                case SimulationMethod.RungeKutta4:
                     return new Color32(166, 103, 0, 255);
 
                 case SimulationMethod.VelocityVerlet:
