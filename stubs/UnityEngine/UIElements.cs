@@ -73,7 +73,19 @@ namespace UnityEngine.UIElements
     /// <summary>
     /// The inline style properties that this project sets.
     /// </summary>
-    public sealed class IStyle
+    public interface IStyle
+    {
+        StyleEnum<DisplayStyle> display { get; set; }
+        StyleColor color { get; set; }
+        StyleLength left { get; set; }
+        StyleLength right { get; set; }
+        StyleLength top { get; set; }
+        StyleLength marginLeft { get; set; }
+        StyleLength marginTop { get; set; }
+        StyleFontDefinition unityFontDefinition { get; set; }
+    }
+
+    internal sealed class InlineStyle : IStyle
     {
         public StyleEnum<DisplayStyle> display { get; set; }
         public StyleColor color { get; set; }
@@ -92,8 +104,6 @@ namespace UnityEngine.UIElements
     public sealed class VisualElementStyleSheetSet
     {
         private readonly List<StyleSheet> sheets = new List<StyleSheet>();
-
-        public int count => sheets.Count;
 
         public void Add(StyleSheet styleSheet) => sheets.Add(styleSheet);
     }
@@ -146,7 +156,7 @@ namespace UnityEngine.UIElements
         public string name { get; set; }
         public string tooltip { get; set; }
         public PickingMode pickingMode { get; set; }
-        public IStyle style { get; } = new IStyle();
+        public IStyle style { get; } = new InlineStyle();
         public VisualElementStyleSheetSet styleSheets { get; } = new VisualElementStyleSheetSet();
         public VisualElement parent { get; private set; }
         public bool enabledSelf { get; private set; } = true;
@@ -158,8 +168,6 @@ namespace UnityEngine.UIElements
         public Rect contentRect => new Rect(0f, 0f, 640f, 360f);
 
         public Action<MeshGenerationContext> generateVisualContent { get; set; }
-
-        public VisualElement this[int index] => children[index];
 
         public IEnumerable<VisualElement> Children() => children.ToArray();
 
@@ -178,8 +186,6 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public void RemoveFromHierarchy() => parent?.Remove(this);
-
         public void Clear()
         {
             foreach (VisualElement child in children)
@@ -193,8 +199,6 @@ namespace UnityEngine.UIElements
         public void AddToClassList(string className) => classes.Add(className);
 
         public void RemoveFromClassList(string className) => classes.Remove(className);
-
-        public bool ClassListContains(string className) => classes.Contains(className);
 
         public void SetEnabled(bool value) => enabledSelf = value;
 
@@ -228,8 +232,6 @@ namespace UnityEngine.UIElements
 
             return null;
         }
-
-        public static VisualElement Q(this VisualElement element, string name) => element.Q<VisualElement>(name);
     }
 
     public class TextElement : VisualElement
@@ -253,10 +255,6 @@ namespace UnityEngine.UIElements
 
     public class Button : TextElement
     {
-        public Button()
-        {
-        }
-
         public Button(Action clickEvent)
         {
             clicked += clickEvent;
@@ -284,10 +282,6 @@ namespace UnityEngine.UIElements
 
     public class ScrollView : VisualElement
     {
-        public ScrollView()
-        {
-        }
-
         public ScrollView(ScrollViewMode scrollViewMode)
         {
             mode = scrollViewMode;
@@ -316,15 +310,18 @@ namespace UnityEngine.UIElements
         T value { get; set; }
 
         void SetValueWithoutNotify(T newValue);
-
-        void RegisterValueChangedCallback(EventCallback<ChangeEvent<T>> callback);
     }
 
     public static class INotifyValueChangedExtensions
     {
         public static bool RegisterValueChangedCallback<T>(this INotifyValueChanged<T> control, EventCallback<ChangeEvent<T>> callback)
         {
-            control.RegisterValueChangedCallback(callback);
+            if (!(control is BaseField<T> field))
+            {
+                return false;
+            }
+
+            field.callbacks += callback;
             return true;
         }
     }
@@ -334,7 +331,7 @@ namespace UnityEngine.UIElements
     /// </summary>
     public abstract class BaseField<TValueType> : VisualElement, INotifyValueChanged<TValueType>
     {
-        private EventCallback<ChangeEvent<TValueType>> callbacks;
+        internal EventCallback<ChangeEvent<TValueType>> callbacks;
         private TValueType currentValue;
 
         protected BaseField(string label)
@@ -361,22 +358,12 @@ namespace UnityEngine.UIElements
         }
 
         public void SetValueWithoutNotify(TValueType newValue) => currentValue = newValue;
-
-        void INotifyValueChanged<TValueType>.RegisterValueChangedCallback(EventCallback<ChangeEvent<TValueType>> callback)
-        {
-            callbacks += callback;
-        }
     }
 
     public class TextField : BaseField<string>
     {
         public TextField()
-            : this(null)
-        {
-        }
-
-        public TextField(string label)
-            : base(label)
+            : base(null)
         {
             SetValueWithoutNotify(string.Empty);
         }
