@@ -104,30 +104,26 @@ namespace HarmonicOscillator.Tests
             Assert.All(result.Samples, sample => Assert.Equal(0.0, sample.EnergyErrorPercent));
         }
 
-        [Theory]
-        [InlineData("mass")]
-        [InlineData("springConstant")]
-        [InlineData("initialPosition")]
-        [InlineData("initialVelocity")]
-        [InlineData("timeStep")]
-        [InlineData("totalTime")]
-        [InlineData("errorThreshold")]
-        public void Settings_RefuseValuesOutOfRangeUnderTheirParameterName(string parameter)
+        [Fact]
+        public void Settings_RefuseValuesOutOfRangeUnderTheirParameterName()
         {
-            bool mayBeZeroOrNegative = parameter == "initialPosition" || parameter == "initialVelocity";
-            double[] refused = mayBeZeroOrNegative
-                ? new[] { double.NaN, double.PositiveInfinity }
-                : new[] { double.NaN, double.NegativeInfinity, 0.0, -1.0 };
-
-            foreach (double value in refused)
+            foreach (string parameter in new[] { "mass", "springConstant", "initialPosition", "initialVelocity", "timeStep", "totalTime", "errorThreshold" })
             {
-                var exception = Assert.Throws<ArgumentOutOfRangeException>(() => Create(parameter, value));
-                Assert.Equal(parameter, exception.ParamName);
-            }
+                bool mayBeZeroOrNegative = parameter == "initialPosition" || parameter == "initialVelocity";
+                double[] refused = mayBeZeroOrNegative
+                    ? new[] { double.NaN, double.PositiveInfinity }
+                    : new[] { double.NaN, double.NegativeInfinity, 0.0, -1.0 };
 
-            if (mayBeZeroOrNegative)
-            {
-                Create(parameter, -2.0);
+                foreach (double value in refused)
+                {
+                    var exception = Assert.Throws<ArgumentOutOfRangeException>(() => Create(parameter, value));
+                    Assert.Equal(parameter, exception.ParamName);
+                }
+
+                if (mayBeZeroOrNegative)
+                {
+                    Create(parameter, -2.0);
+                }
             }
         }
 
