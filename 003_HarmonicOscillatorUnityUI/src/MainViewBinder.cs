@@ -6,6 +6,7 @@ using HarmonicOscillator.Core.Export;
 using HarmonicOscillator.Core.Performance;
 using HarmonicOscillator.Core.Simulation;
 using HarmonicOscillator.Unity.Simulation;
+using UnityEngine;
 using UnityEngine.UIElements;
 
 namespace HarmonicOscillator.Unity.UI
@@ -279,9 +280,9 @@ namespace HarmonicOscillator.Unity.UI
 
             foreach (KeyValuePair<SimulationMethod, SpringMassTrackView> entry in tracks)
             {
-                entry.Value.ApplyTheme(theme, SimulationUiThemePalette.GetMethodAccentColor(entry.Key, theme));
-                methodCards[entry.Key].Q<Label>().style.color =
-                    SimulationUiThemePalette.GetMethodAccentColor(entry.Key, theme);
+                Color accentColor = SimulationUiThemePalette.GetMethodAccentColor(entry.Key, theme);
+                entry.Value.ApplyTheme(theme, accentColor);
+                methodCards[entry.Key].Q<Label>().style.color = accentColor;
             }
 
             positionErrorPlot.ApplyTheme(theme);
