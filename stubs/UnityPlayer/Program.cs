@@ -63,7 +63,7 @@ internal static class Program
         switch (words[0])
         {
             case "click":
-                Find<Button>(words[1]).Click();
+                FindShown<Button>(words[1])?.Click();
                 break;
             case "set":
                 Set(words[1], words.Length > 2 ? words[2] : string.Empty);
@@ -94,15 +94,40 @@ internal static class Program
     }
 
     /// <summary>
-    /// Sets a field as a user would, so that its value-changed callbacks run.
+    /// Finds an element that a user could reach: neither it nor an element above it is hidden.
+    /// Prints that it is hidden and returns null otherwise.
+    /// </summary>
+    private static T FindShown<T>(string name) where T : VisualElement
+    {
+        T element = Find<T>(name);
+        for (VisualElement ancestor = element; ancestor != null; ancestor = ancestor.parent)
+        {
+            if (ancestor.style.display.value == DisplayStyle.None)
+            {
+                Console.WriteLine(name + " is hidden");
+                return null;
+            }
+        }
+
+        return element;
+    }
+
+    /// <summary>
+    /// Sets a field as a user would, so that its value-changed callbacks run. A dropdown takes
+    /// only one of its choices.
     /// </summary>
     private static void Set(string name, string value)
     {
-        VisualElement element = Find<VisualElement>(name);
+        VisualElement element = FindShown<VisualElement>(name);
         switch (element)
         {
+            case null:
+                break;
             case Toggle toggle:
                 toggle.value = bool.Parse(value);
+                break;
+            case DropdownField dropdown when !dropdown.choices.Contains(value):
+                Console.WriteLine(name + " offers only: " + string.Join(", ", dropdown.choices));
                 break;
             case BaseField<string> field:
                 field.value = value;
