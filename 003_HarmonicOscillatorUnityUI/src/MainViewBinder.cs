@@ -350,7 +350,7 @@ namespace HarmonicOscillator.Unity.UI
                     }
                 }
             }
-            catch (Exception exception) when (exception is IOException || exception is ArgumentException)
+            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException || exception is ArgumentException)
             {
                 saveDialog.ShowValidationError(exception.Message);
                 return;

@@ -52,6 +52,11 @@ namespace HarmonicOscillator.Tests
             // Explicit Euler gains energy; the symplectic methods keep it bounded.
             Assert.True(controller.GetResult(SimulationMethod.ExplicitEuler).Samples[100].EnergyErrorPercent > 10.0);
             Assert.True(controller.GetResult(SimulationMethod.SymplecticEuler).MaxAbsoluteEnergyErrorPercent < 20.0);
+
+            // 2.1 / 0.15 rounds up to 14.000000000000002, yet step 14 already reaches T.
+            var rounded = new SimulationController(Settings(timeStep: 0.15, totalTime: 2.1));
+            Assert.Equal(14, rounded.FinalStepIndex);
+            Assert.Equal(2.1, rounded.GetResult(SimulationMethod.RungeKutta4).FinalTime);
         }
 
         [Fact]

@@ -34,6 +34,13 @@ namespace HarmonicOscillator.Tests
             Assert.Equal(4 * SimulationBenchmarkOptions.CreateDefault().TimeSteps.Count, plot.PointCount);
             Assert.True(plot.ParetoPointCount > 0);
             Assert.Contains(plot.Children().SelectMany(AllTexts), text => text.StartsWith("Lower-left is better | points=20 | Pareto="));
+
+            // 1.12 / 0.02 rounds up to 56.00000000000001, yet step 56 already reaches T.
+            laboratory.Click("initial-conditions-button");
+            laboratory.Set("initial-total-time-field", "1.12");
+            laboratory.Click("initial-conditions-apply-button");
+            laboratory.Click("performance-study-button");
+            Assert.Equal(20, plot.PointCount);
         }
 
         [Fact]
@@ -129,6 +136,12 @@ namespace HarmonicOscillator.Tests
             laboratory.Set("save-precision-field", "many");
             laboratory.Click("save-confirm-button");
             Assert.Equal("Decimal places must be a whole number.", laboratory.Q<Label>("save-validation-message").text);
+            Assert.True(dialog.IsOpen);
+
+            laboratory.Set("save-precision-field", "6");
+            laboratory.Set("save-directory-field", "/sys/oscillator-data");
+            laboratory.Click("save-confirm-button");
+            Assert.Equal("Access to the path '/sys/oscillator-data' is denied.", laboratory.Q<Label>("save-validation-message").text);
             Assert.True(dialog.IsOpen);
         }
 

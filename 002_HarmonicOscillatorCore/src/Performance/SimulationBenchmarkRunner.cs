@@ -107,6 +107,11 @@ namespace HarmonicOscillator.Core.Performance
         {
             double requestedSteps = Math.Ceiling(totalTime / timeStep);
 
+            // As in SimulationRunner: a quotient rounded up past a whole count would add a
+            // zero-length step.
+            if ((requestedSteps - 1) * timeStep >= totalTime)
+                requestedSteps--;
+
             // Compared as a double before the cast, so a count too large for int is rejected
             // instead of overflowing.
             if (requestedSteps > maximumStepsPerRun)

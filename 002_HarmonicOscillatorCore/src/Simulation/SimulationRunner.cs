@@ -27,6 +27,14 @@ namespace HarmonicOscillator.Core.Simulation
                 : CreateIntegrator(method);
 
             int numberOfSteps = (int)Math.Ceiling(settings.TotalTime / settings.TimeStep);
+
+            // The quotient can round up past a whole count, as 2.1 / 0.15 does; a step whose
+            // time already reaches T is then the last, and no zero-length step follows it.
+            if ((numberOfSteps - 1) * settings.TimeStep >= settings.TotalTime)
+            {
+                numberOfSteps--;
+            }
+
             var state = new OscillatorState(0.0, settings.InitialPosition, settings.InitialVelocity);
             double initialEnergy = CalculateEnergy(state, settings);
             var samples = new List<SimulationSample>(numberOfSteps + 1);
