@@ -105,12 +105,8 @@ namespace HarmonicOscillator.Core.Performance
         /// </summary>
         private static int CalculateRequestedSteps(double totalTime, double timeStep, int maximumStepsPerRun)
         {
-            double requestedSteps = Math.Ceiling(totalTime / timeStep);
-
-            // As in SimulationRunner: a quotient rounded up past a whole count would add a
-            // zero-length step.
-            if ((requestedSteps - 1) * timeStep >= totalTime)
-                requestedSteps--;
+            // The runner's own count, so kernel and full-run trials take the same steps.
+            double requestedSteps = SimulationRunner.CalculateStepCount(totalTime, timeStep);
 
             // Compared as a double before the cast, so a count too large for int is rejected
             // instead of overflowing.

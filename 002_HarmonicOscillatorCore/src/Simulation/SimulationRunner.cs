@@ -26,15 +26,7 @@ namespace HarmonicOscillator.Core.Simulation
                 ? null
                 : CreateIntegrator(method);
 
-            int numberOfSteps = (int)Math.Ceiling(settings.TotalTime / settings.TimeStep);
-
-            // The quotient can round up past a whole count, as 2.1 / 0.15 does; a step whose
-            // time already reaches T is then the last, and no zero-length step follows it.
-            if ((numberOfSteps - 1) * settings.TimeStep >= settings.TotalTime)
-            {
-                numberOfSteps--;
-            }
-
+            int numberOfSteps = (int)CalculateStepCount(settings.TotalTime, settings.TimeStep);
             var state = new OscillatorState(0.0, settings.InitialPosition, settings.InitialVelocity);
             double initialEnergy = CalculateEnergy(state, settings);
             var samples = new List<SimulationSample>(numberOfSteps + 1);
@@ -74,6 +66,17 @@ namespace HarmonicOscillator.Core.Simulation
             }
 
             return new SimulationResult(method, samples, stoppedEarly);
+        }
+
+        /// <summary>
+        /// ceil(T / dt), less one when the quotient rounds up past a whole count, as 2.1 / 0.15
+        /// does: the step whose time already reaches T is then the last, and no zero-length step
+        /// follows it. A double, so a caller can refuse a count too large for int before a cast.
+        /// </summary>
+        internal static double CalculateStepCount(double totalTime, double timeStep)
+        {
+            double numberOfSteps = Math.Ceiling(totalTime / timeStep);
+            return (numberOfSteps - 1) * timeStep >= totalTime ? numberOfSteps - 1 : numberOfSteps;
         }
 
         /// <summary>
