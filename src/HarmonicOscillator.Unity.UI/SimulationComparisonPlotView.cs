@@ -68,11 +68,11 @@ namespace HarmonicOscillator.Unity.UI
             }
             Add(legend);
 
-            timeTickLabels = new Label[5];
+            timeTickLabels = new Label[SimulationAxisTicks.TickCount];
             VisualElement timeTickLayer = CreateTickLayer("comparison-time-tick-layer");
-            valueTickLabels = new Label[5];
+            valueTickLabels = new Label[SimulationAxisTicks.TickCount];
             VisualElement valueTickLayer = CreateTickLayer("comparison-value-tick-layer");
-            for (int tickIndex = 0; tickIndex < 5; tickIndex++)
+            for (int tickIndex = 0; tickIndex < SimulationAxisTicks.TickCount; tickIndex++)
             {
                 Label timeTick = CreateTickLabel("comparison-time-tick-" + tickIndex, "comparison-time-tick-label");
                 PositionHorizontalTick(timeTick, tickIndex);
@@ -113,11 +113,11 @@ namespace HarmonicOscillator.Unity.UI
         {
             if (Metric == SimulationHistoryMetric.PositionError)
             {
-                // The upper bound is clamped to just below the 1e-6 floor, so a zero or tiny range
-                // still gives the log tick call a bounded span instead of a collapsed or reversed
-                // one.
-                double range = Math.Max(ValueRange, 9.999999999999999e-06d);
-                return SimulationAxisTicks.GetLogarithmicTick(1e-6d, range, tickIndex);
+                // The upper bound is clamped to at least one decade above the 1e-6 floor, so a zero
+                // or tiny range still gives the log tick call a bounded span instead of a collapsed
+                // or reversed one.
+                double range = Math.Max(ValueRange, SimulationHistoryPlotScale.MinimumLogRange);
+                return SimulationAxisTicks.GetLogarithmicTick(SimulationHistoryPlotScale.MinimumPositionError, range, tickIndex);
             }
 
             return SimulationAxisTicks.GetLinearTick(-ValueRange, ValueRange, tickIndex);
@@ -252,7 +252,7 @@ namespace HarmonicOscillator.Unity.UI
                 ? string.Format(
                     CultureInfo.InvariantCulture,
                     "{0:0e+0} .. {1:0.###e+0}",
-                    1e-6d,
+                    SimulationHistoryPlotScale.MinimumPositionError,
                     ValueRange)
                 : string.Format(
                     CultureInfo.InvariantCulture,
@@ -262,7 +262,7 @@ namespace HarmonicOscillator.Unity.UI
 
         private void UpdateAxisTickLabels()
         {
-            for (int tickIndex = 0; tickIndex < 5; tickIndex++)
+            for (int tickIndex = 0; tickIndex < SimulationAxisTicks.TickCount; tickIndex++)
             {
                 timeTickLabels[tickIndex].text = SimulationAxisTicks.FormatTick(GetTimeTickValue(tickIndex));
                 valueTickLabels[tickIndex].text = SimulationAxisTicks.FormatTick(GetValueTickValue(tickIndex));

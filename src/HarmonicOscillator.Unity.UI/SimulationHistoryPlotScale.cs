@@ -18,7 +18,7 @@ namespace HarmonicOscillator.Unity.UI
         /// <summary>
         /// The smallest top of the log axis, one decade above its bottom, as the tick labels use.
         /// </summary>
-        private const double MinimumLogRange = 9.999999999999999e-06;
+        internal const double MinimumLogRange = MinimumPositionError * 10.0;
 
         /// <summary>
         /// A metric value as 0 (bottom) to 1 (top) of the metric's axis, clamped.

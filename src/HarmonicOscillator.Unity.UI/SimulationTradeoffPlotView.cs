@@ -131,10 +131,9 @@ namespace HarmonicOscillator.Unity.UI
             legend.Add(paretoLegendItem);
             Add(legend);
 
-            // The five tick labels correspond to the indices 0 to 4 that are hard-coded in
-            // UpdateTickLabels, ClearTickLabels and DrawGrid. Changing the count means changing
-            // all of them.
-            horizontalTickLabels = new Label[5];
+            // One label per SimulationAxisTicks tick. DrawGrid and the Position*Tick methods place
+            // the five ticks at fixed quarters, so changing the count means changing them too.
+            horizontalTickLabels = new Label[SimulationAxisTicks.TickCount];
             VisualElement horizontalTickLayer =
                 CreateTickLayer("tradeoff-horizontal-tick-layer");
             for (int tickIndex = 0;
@@ -150,7 +149,7 @@ namespace HarmonicOscillator.Unity.UI
             }
             Add(horizontalTickLayer);
 
-            verticalTickLabels = new Label[5];
+            verticalTickLabels = new Label[SimulationAxisTicks.TickCount];
             VisualElement verticalTickLayer =
                 CreateTickLayer("tradeoff-vertical-tick-layer");
             for (int tickIndex = 0;
@@ -448,7 +447,7 @@ namespace HarmonicOscillator.Unity.UI
             // The tick values are computed from the padded ranges, so they line up with the grid
             // fractions 0, 0.25 and so on to 1.
             for (int tickIndex = 0;
-                 tickIndex <= 4;
+                 tickIndex < SimulationAxisTicks.TickCount;
                  tickIndex++)
             {
                 double costTick = SimulationAxisTicks.GetLogarithmicTick(
@@ -472,7 +471,7 @@ namespace HarmonicOscillator.Unity.UI
         private void ClearTickLabels()
         {
             for (int tickIndex = 0;
-                 tickIndex <= 4;
+                 tickIndex < SimulationAxisTicks.TickCount;
                  tickIndex++)
             {
                 horizontalTickLabels[tickIndex].text = string.Empty;
