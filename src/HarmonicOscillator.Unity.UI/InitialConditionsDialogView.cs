@@ -3,7 +3,6 @@ using System.Globalization;
 
 using HarmonicOscillator.Core.Simulation;
 
-using UnityEngine;
 using UnityEngine.UIElements;
 
 namespace HarmonicOscillator.Unity.UI

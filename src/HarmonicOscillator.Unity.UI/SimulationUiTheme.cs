@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace HarmonicOscillator.Unity.UI
 {
     /// <summary>
