@@ -780,19 +780,19 @@ namespace HarmonicOscillator.Unity.UI
             painter.fillColor = color;
             painter.BeginPath();
 
-            for (int point = 0;
-                 point < MarkerSegmentCount;
-                 point++)
+            for (int vertex = 0;
+                 vertex < MarkerSegmentCount;
+                 vertex++)
             {
                 // The angle steps evenly around the circle. ClosePath joins the last vertex back
                 // to the first.
-                float angle = 2.0f * Mathf.PI * point / MarkerSegmentCount;
+                float angle = 2.0f * Mathf.PI * vertex / MarkerSegmentCount;
 
                 Vector2 position = new Vector2(
                     center.x + radius * Mathf.Cos(angle),
                     center.y + radius * Mathf.Sin(angle));
 
-                if (point == 0)
+                if (vertex == 0)
                 {
                     painter.MoveTo(position);
                 }
