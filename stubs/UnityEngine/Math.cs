@@ -1,5 +1,5 @@
 // A stand-in for the Unity engine, not Unity itself: the value types and maths that this
-// project's scripts call.
+// project's scripts call, and the Input System's keyboard.
 using System;
 
 namespace UnityEngine
